@@ -70,17 +70,18 @@ public static class Host
     public static void Cast(Pawn caster, string ability, int x, int z) => Ability(caster, ability).Cast(new GlobalTargetInfo(new IntVec3(x, 0, z), caster.Map));
 
     public static Thing Make(string def, Map map, int x, int z, string stuff = null) =>
-        GenSpawn.Spawn(ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed(def), stuff == null ? null : DefDatabase<ThingDef>.GetNamed(stuff)), new IntVec3(x, 0, z), map);
+        GenSpawn.Spawn(ThingMaker.MakeThing(Td(def), stuff == null ? null : Td(stuff)), C(x, z), map);
 
     public static Hediff_Injury Injure(Pawn p, float severity, bool permanent = false)
     {
-        var h = (Hediff_Injury)HediffMaker.MakeHediff(DefDatabase<HediffDef>.GetNamed("Cut"), p);
+        var h = (Hediff_Injury)HediffMaker.MakeHediff(Hd("Cut"), p);
         h.Severity = severity;
         h.TryGetComp<HediffComp_GetsPermanent>().isPermanent = permanent;
         p.health.AddHediff(h, null, null);
         return h;
     }
 
+    public static ThingDef Td(string name) => DefDatabase<ThingDef>.GetNamed(name);
     public static HediffDef Hd(string name) => DefDatabase<HediffDef>.GetNamed(name);
     public static bool Said(string fragment) => Messages.Received.Any(m => m.text.Contains(fragment));
     public static bool Mote(string text) => MoteMaker.Thrown.Any(m => m.text == text);

@@ -7,7 +7,6 @@ using static Host;
 
 public class MapAbilityTests
 {
-    private static ThingDef Td(string name) => DefDatabase<ThingDef>.GetNamed(name);
     private static T At<T>(Map map, int x, int z) => C(x, z).GetThingList(map).OfType<T>().FirstOrDefault();
 
     [Fact]
