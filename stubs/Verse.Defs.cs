@@ -25,6 +25,7 @@ namespace Verse
     }
 
     public enum Traversability { Standable, PassThroughOnly, Impassable }
+    public enum TickerType { Never, Normal, Rare, Long }
 
     public class ThingDef : BuildableDef
     {
@@ -40,6 +41,7 @@ namespace Verse
         public string stuffCategory;
         public List<ThingCategoryDef> thingCategories;
         public Traversability passability;
+        public TickerType tickerType = TickerType.Never;
         public bool MadeFromStuff => stuffCategories != null && stuffCategories.Count > 0;
     }
 
@@ -62,7 +64,21 @@ namespace Verse
         public bool chronic;
         public float initialSeverity = 0.5f;
         public float bleedRate;
+        public List<HediffStage> stages;
     }
+
+    public class HediffStage
+    {
+        public List<PawnCapacityModifier> capMods;
+    }
+
+    public class PawnCapacityModifier
+    {
+        public PawnCapacityDef capacity;
+        public float setMax = 999f;
+    }
+
+    public class PawnCapacityDef : Def { }
 
     public class DamageDef : Def
     {

@@ -155,10 +155,11 @@ namespace Verse
             }
         }
 
+        /// <summary>Ticks the spawned things whose def asks for a tick each game tick.</summary>
         public void MapTick()
         {
             foreach (var t in listerThings.ToList())
-                if (t.Spawned && t.Map == this) t.DoTick();
+                if (t.Spawned && t.Map == this && t.def.tickerType == TickerType.Normal) t.DoTick();
         }
 
         public void ExposeData()

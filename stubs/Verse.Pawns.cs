@@ -133,7 +133,11 @@ namespace Verse
         public Pawn_HealthTracker(Pawn pawn) { this.pawn = pawn; hediffSet = new HediffSet(pawn); }
 
         private float InjurySeverity => hediffSet.hediffs.OfType<Hediff_Injury>().Sum(h => h.Severity);
-        private bool ShouldBeDowned() => !dead && InjurySeverity >= 50f * pawn.RaceProps.baseHealthScale;
+        /// <summary>The lowest cap that a hediff's stage sets on Consciousness; 1 when none is set.</summary>
+        private float ConsciousnessMax => hediffSet.hediffs.SelectMany(h => h.CurStage?.capMods ?? new List<PawnCapacityModifier>())
+            .Where(m => m.capacity?.defName == "Consciousness").Select(m => m.setMax).DefaultIfEmpty(1f).Min();
+        /// <summary>Downed by wounds, or when Consciousness is capped below the line where a pawn can stay awake.</summary>
+        private bool ShouldBeDowned() => !dead && (InjurySeverity >= 50f * pawn.RaceProps.baseHealthScale || ConsciousnessMax < 0.3f);
         private bool ShouldBeDead() => InjurySeverity >= 100f * pawn.RaceProps.baseHealthScale;
 
         public Hediff AddHediff(HediffDef def, BodyPartRecord part = null, DamageInfo? dinfo = null)
@@ -241,6 +245,8 @@ namespace Verse
         public virtual float Severity { get => severityInt; set => severityInt = Math.Max(0f, value); }
         public virtual bool Visible => true;
         public string LabelCap => def.LabelCap;
+        /// <summary>The stand-in's stages have no severity thresholds, so the first one always applies.</summary>
+        public HediffStage CurStage => def.stages?.FirstOrDefault();
         public virtual float BleedRate => 0f;
         public bool Bleeding => BleedRate > 1E-05f;
         public virtual bool ShouldRemove => Severity <= 0f;

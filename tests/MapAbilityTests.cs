@@ -237,21 +237,29 @@ public class MapAbilityTests
     }
 
     [Fact]
-    public void IceDomeCoolsEnclosedRoomsInRadiusAndCanBeDismissed()
+    public void IceDomeCastRaisesADomeThatCoolsEnclosedRoomsAndCanBeDismissed()
     {
         var map = NewGame();
+        var caster = Caster(map, 20, 20);
         for (int i = 5; i <= 11; i++)
             foreach (var c in new[] { C(i, 5), C(i, 11), C(5, i), C(11, i) })
                 if (!c.GetThingList(map).Any()) Make("Wall", map, c.x, c.z, "Steel");
-        var dome = (ThingWithComps)Make("UP_IceDome", map, 8, 8);
         var inside = C(7, 7).GetRoom(map);
         var outside = C(3, 8).GetRoom(map);
         inside.Temperature = 30f;
         outside.Temperature = 0f;
+        Cast(caster, "UP_IceDome", 8, 8);
+        var dome = At<ThingWithComps>(map, 8, 8);
+        Assert.Equal("UP_IceDome", dome.def.defName);
+        Assert.Equal(0.95f, caster.psychicEntropy.CurrentPsyfocus, 3);
         Tick(60);
         Assert.Equal(29.4f, inside.Temperature, 3);
         Assert.Equal(0f, outside.Temperature);
         dome.GetGizmos().OfType<Command_Action>().Single(g => g.defaultLabel == "Dismiss ice dome").ProcessInput();
         Assert.True(dome.Destroyed);
+
+        var away = PawnGenerator.GeneratePawn(DefDatabase<PawnKindDef>.GetNamed("Colonist"), Faction.OfPlayer);
+        Ability(away, "UP_IceDome").Cast(new RimWorld.Planet.GlobalTargetInfo(C(15, 15), map));
+        Assert.Empty(C(15, 15).GetThingList(map));
     }
 }

@@ -108,9 +108,15 @@ public class PawnAbilityTests
         Cast(caster, "UP_SporeSleep", raider);
         Cast(caster, "UP_SporeSleep", raider);
         Assert.Single(raider.health.hediffSet.hediffs, h => h.def == Hd("UP_SporeSleep"));
+        Assert.True(raider.Downed);
         Tick(300);
         Assert.Equal(0.4f, raider.needs.rest.CurLevel);
         Assert.Equal(9.7f, cut.Severity, 3);
+        Tick(59699);
+        Assert.True(raider.Downed);
+        Tick(1);
+        Assert.False(raider.Downed);
+        Assert.False(raider.health.hediffSet.HasHediff(Hd("UP_SporeSleep")));
 
         var colonist = Caster(map, 14, 14);
         Cast(caster, "UP_SporeSleep", colonist);
@@ -120,6 +126,7 @@ public class PawnAbilityTests
         Cast(caster, "UP_SporeSleep", corpse);
         Assert.True(Said("cannot be affected"));
         Assert.False(colonist.health.hediffSet.HasHediff(Hd("UP_SporeSleep")));
+        Assert.False(colonist.Downed);
     }
 
     [Fact]

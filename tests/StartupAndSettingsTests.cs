@@ -14,7 +14,7 @@ public class StartupAndSettingsTests
     {
         Host.NewGame();
         var abilities = DefDatabase<AbilityDef>.AllDefs.Where(d => d.defName.StartsWith("UP_")).ToList();
-        Assert.Equal(25, abilities.Count);
+        Assert.Equal(26, abilities.Count);
         var caster = Host.Caster(Find.CurrentMap);
         foreach (var def in abilities)
         {
