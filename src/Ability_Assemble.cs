@@ -138,7 +138,9 @@ public class Ability_Assemble : Ability
                 if (thing is not (Blueprint_Build or Frame))
                     continue;
 
-                result.Add(thing);
+                // A blueprint or frame that covers several cells is met in each of them but taken once.
+                if (!result.Contains(thing))
+                    result.Add(thing);
                 // Neighbours are queued only from cells that matched, and only once each through
                 // the visited set. Out-of-bounds cells are skipped before they are marked.
                 foreach (var adjacent in GenAdjFast.AdjacentCellsCardinal(cell))

@@ -1,6 +1,7 @@
 /*
- * Applies every Harmony patch in the assembly at startup and adds the two game components when a
- * game finishes initializing. The patches layer mastery onto VEF ability casting, radius and
+ * Applies every Harmony patch in the assembly at startup, declares the overclock and reinforce comps
+ * on every def of a thing with comps, and adds the two game components when a game finishes
+ * initializing. The patches layer mastery onto VEF ability casting, radius and
  * description, and multiply work-table and research speed for overclocked things. They also block
  * all damage to reinforced things, keep non-player pawns from knowing vine traps, and let
  * VitalRenewalUtility intercept downing and killing.
@@ -23,6 +24,12 @@ namespace UtilityPsycasts {
     public static class UtilityPsycastsStartup {
         static UtilityPsycastsStartup() {
             new Harmony("Galvifen.UtilityPsycasts").PatchAll();
+            // Every def of a thing with comps declares the overclock and reinforce comps, so a load
+            // rebuilds them from the def and reads their saved expiry ticks back.
+            foreach (var def in DefDatabase<ThingDef>.AllDefs.Where(d => typeof(ThingWithComps).IsAssignableFrom(d.thingClass))) {
+                def.comps.Add(new CompProperties { compClass = typeof(CompOverclocked) });
+                def.comps.Add(new CompProperties { compClass = typeof(CompReinforced) });
+            }
         }
     }
 

@@ -42,6 +42,7 @@ namespace Verse
         public List<ThingCategoryDef> thingCategories;
         public Traversability passability;
         public TickerType tickerType = TickerType.Never;
+        public IntVec2 size = IntVec2.One;
         public bool MadeFromStuff => stuffCategories != null && stuffCategories.Count > 0;
     }
 
@@ -213,6 +214,7 @@ namespace Verse
             if (type == typeof(string)) return text;
             if (type == typeof(Type)) return FindType(text) ?? throw new InvalidOperationException("Unknown type " + text);
             if (type.IsEnum) return Enum.Parse(type, text);
+            if (type == typeof(IntVec2)) return IntVec2.FromString(text);
             if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
             if (typeof(Def).IsAssignableFrom(type))
                 return allByName.TryGetValue(text, out var list) ? list.FirstOrDefault(type.IsInstanceOfType) : null;
@@ -249,8 +251,9 @@ namespace Verse
                 .Concat(DefDatabase<TerrainDef>.AllDefs.Where(d => d.blueprintDef == null)).ToList();
             foreach (var b in buildables)
             {
-                b.blueprintDef = new ThingDef { defName = b.defName + "_Blueprint", label = b.label + " (blueprint)", thingClass = typeof(Blueprint_Build), entityDefToBuild = b, useHitPoints = false };
-                b.frameDef = new ThingDef { defName = b.defName + "_Frame", label = b.label + " (building)", thingClass = typeof(Frame), entityDefToBuild = b, building = new BuildingProperties() };
+                var size = (b as ThingDef)?.size ?? IntVec2.One;
+                b.blueprintDef = new ThingDef { defName = b.defName + "_Blueprint", label = b.label + " (blueprint)", thingClass = typeof(Blueprint_Build), entityDefToBuild = b, useHitPoints = false, size = size };
+                b.frameDef = new ThingDef { defName = b.defName + "_Frame", label = b.label + " (building)", thingClass = typeof(Frame), entityDefToBuild = b, building = new BuildingProperties(), size = size };
                 Register(b.blueprintDef);
                 Register(b.frameDef);
             }

@@ -27,6 +27,14 @@ namespace Verse
         public bool InHorDistOf(IntVec3 o, float maxDist) => (x - o.x) * (x - o.x) + (z - o.z) * (z - o.z) <= maxDist * maxDist;
     }
 
+    public struct IntVec2
+    {
+        public int x, z;
+        public IntVec2(int x, int z) { this.x = x; this.z = z; }
+        public static readonly IntVec2 One = new IntVec2(1, 1);
+        public static IntVec2 FromString(string s) { var p = s.Trim('(', ')').Split(','); return new IntVec2(int.Parse(p[0]), int.Parse(p[1])); }
+    }
+
     public struct Rot4
     {
         public byte rotInt;
@@ -114,8 +122,8 @@ namespace Verse
         public int CellIndex(IntVec3 c) => c.z * Size.x + c.x;
         public IEnumerable<IntVec3> AllCells { get { for (int z = 0; z < Size.z; z++) for (int x = 0; x < Size.x; x++) yield return new IntVec3(x, 0, z); } }
 
-        internal void Notify_ThingAdded(Thing t) { listerThings.Add(t); thingGrid.ThingsListAt(t.Position).Add(t); if (t.def.passability == Traversability.Impassable) DirtyRooms(); }
-        internal void Notify_ThingRemoved(Thing t) { listerThings.Remove(t); thingGrid.ThingsListAt(t.Position).Remove(t); if (t.def.passability == Traversability.Impassable) DirtyRooms(); }
+        internal void Notify_ThingAdded(Thing t) { listerThings.Add(t); foreach (var c in t.OccupiedCells(this)) thingGrid.ThingsListAt(c).Add(t); if (t.def.passability == Traversability.Impassable) DirtyRooms(); }
+        internal void Notify_ThingRemoved(Thing t) { listerThings.Remove(t); foreach (var c in t.OccupiedCells(this)) thingGrid.ThingsListAt(c).Remove(t); if (t.def.passability == Traversability.Impassable) DirtyRooms(); }
 
         private void DirtyRooms()
         {

@@ -86,6 +86,18 @@ namespace Verse
             destroyed = true;
         }
 
+        /// <summary>The in-bounds cells under the thing: a size of (w, h) reaches from -(w-1)/2 to +w/2 on
+        /// each axis around its position.</summary>
+        internal IEnumerable<IntVec3> OccupiedCells(Map map)
+        {
+            for (int dz = -(def.size.z - 1) / 2; dz <= def.size.z / 2; dz++)
+                for (int dx = -(def.size.x - 1) / 2; dx <= def.size.x / 2; dx++)
+                {
+                    var c = positionInt + new IntVec3(dx, 0, dz);
+                    if (c.InBounds(map)) yield return c;
+                }
+        }
+
         public void DoTick() => Tick();
         protected virtual void Tick() { }
 

@@ -81,6 +81,14 @@ public static class Host
         return h;
     }
 
+    /// <summary>Saves the current game to a file and loads it back.</summary>
+    public static Game Reload()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "up-save-" + Guid.NewGuid().ToString("N") + ".xml");
+        GameDataSaveLoader.SaveGame(path);
+        try { return GameDataSaveLoader.LoadGame(path); } finally { File.Delete(path); }
+    }
+
     public static ThingDef Td(string name) => DefDatabase<ThingDef>.GetNamed(name);
     public static HediffDef Hd(string name) => DefDatabase<HediffDef>.GetNamed(name);
     public static bool Said(string fragment) => Messages.Received.Any(m => m.text.Contains(fragment));

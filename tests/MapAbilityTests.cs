@@ -37,6 +37,15 @@ public class MapAbilityTests
 
         Cast(caster, "UP_Assemble", 20, 20);
         Assert.True(Said("No blueprint or frame found at target."));
+
+        // A two-by-two blueprint is one blueprint, built and charged once.
+        S.assemblePsyfocusPerBlueprint = 0.1f;
+        caster.psychicEntropy.SetInitialPsyfocusLevel(1f);
+        GenConstruct.PlaceBlueprintForBuild(Td("Table2x2c"), C(15, 15), map, Rot4.North, Faction.OfPlayer, Td("Steel"));
+        Cast(caster, "UP_Assemble", 16, 16);
+        Assert.True(Mote("Assembled 1!"));
+        Assert.Equal(0.89f, caster.psychicEntropy.CurrentPsyfocus, 4);
+        Assert.Same(Assert.Single(C(15, 15).GetThingList(map)), Assert.Single(C(16, 16).GetThingList(map)));
     }
 
     [Fact]

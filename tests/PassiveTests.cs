@@ -81,6 +81,10 @@ public class PassiveTests
         Assert.Equal(Find.TickManager.TicksGame + 60000, comp.ExpiryTick);
         comp.ExpiryTick = Find.TickManager.TicksGame;
         Assert.Equal(1f, bench.GetStatValue(Stat("ResearchSpeedFactor")));
+        // A bench whose Defs entry names no overclock comp keeps its timer through a save.
+        Cast(caster, "UP_Overclock", bench);
+        var loaded = Reload().maps[0].listerThings.Single(t => t.def == bench.def);
+        Assert.Equal(2f, loaded.GetStatValue(Stat("ResearchSpeedFactor")));
     }
 
     [Fact]
@@ -97,6 +101,10 @@ public class PassiveTests
         ((ThingWithComps)wall).AllComps.OfType<CompReinforced>().Single().ExpiryTick = Find.TickManager.TicksGame;
         wall.TakeDamage(new DamageInfo(DamageDefOf.Cut, 50f));
         Assert.Equal(250, wall.HitPoints);
+        Cast(caster, "UP_StructuralReinforce", wall);
+        var loaded = Reload().maps[0].listerThings.Single(t => t.def == wall.def);
+        loaded.TakeDamage(new DamageInfo(DamageDefOf.Cut, 50f));
+        Assert.Equal(250, loaded.HitPoints);
     }
 
     [Fact]
