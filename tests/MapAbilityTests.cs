@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using RimWorld;
 using UtilityPsycasts;
@@ -194,10 +193,7 @@ public class MapAbilityTests
         Tick(30);
         Assert.Equal(C(20, 20), caster.Position);
 
-        var path = Path.Combine(Path.GetTempPath(), "up-portal-" + near.thingIDNumber + ".xml");
-        GameDataSaveLoader.SaveGame(path);
-        var loaded = GameDataSaveLoader.LoadGame(path).maps[0];
-        File.Delete(path);
+        var loaded = Reload().maps[0];
         var a = At<Building_RootPortal>(loaded, 10, 10);
         var b = At<Building_RootPortal>(loaded, 20, 20);
         Assert.Same(b, a.GetComp<CompRootPortal>().PairedPortal);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using RimWorld;
 using RimWorld.Planet;
@@ -47,10 +46,7 @@ public class PassiveTests
         var gone = Caster(map, 12, 12);
         for (int i = 0; i < 3; i++) { Cast(caster, "UP_SoulLift", caster); Cast(gone, "UP_SoulLift", caster); }
         gone.Destroy();
-        var path = Path.Combine(Path.GetTempPath(), "up-save-" + caster.thingIDNumber + ".xml");
-        GameDataSaveLoader.SaveGame(path);
-        var loaded = GameDataSaveLoader.LoadGame(path);
-        File.Delete(path);
+        var loaded = Reload();
 
         Assert.Single(loaded.components.OfType<GameComponent_PsycastMastery>());
         Assert.Single(loaded.components.OfType<GameComponent_WoundKnitPassive>());
