@@ -38,7 +38,7 @@ public class Ability_Fabricate : Ability
             ("Steel",            s.fabricateSteelMin,        s.fabricateSteelMax,        0.35f),
             ("Silver",           s.fabricateSilverMin,       s.fabricateSilverMax,       0.22f),
             ("Gold",             s.fabricateGoldMin,         s.fabricateGoldMax,         0.16f),
-            ("Plasteel",         s.fabricatePlastealMin,     s.fabricatePlastealMax,     0.15f),
+            ("Plasteel",         s.fabricatePlasteelMin,     s.fabricatePlasteelMax,     0.15f),
             ("Uranium",          s.fabricateUraniumMin,      s.fabricateUraniumMax,      0.12f),
             ("Jade",             s.fabricateJadeMin,         s.fabricateJadeMax,         0.08f),
             ("DevilstrandCloth", s.fabricateDevilstrandMin,  s.fabricateDevilstrandMax,  0.08f),

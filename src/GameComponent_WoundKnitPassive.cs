@@ -42,14 +42,14 @@ namespace UtilityPsycasts {
             var comp = pawn.GetComp<CompAbilities>();
             // If the ability def or CompAbilities is missing, the pawn counts as not knowing the
             // ability, so a hediff it carries is removed.
-            bool hasAb = _woundKnitDef != null && comp != null &&
+            bool hasAbility = _woundKnitDef != null && comp != null &&
                          comp.LearnedAbilities?.Any(a => a.def == _woundKnitDef) == true;
-            bool hasHd = pawn.health.hediffSet.HasHediff(_passiveDef);
-            if (hasAb && !hasHd) {
+            bool hasHediff = pawn.health.hediffSet.HasHediff(_passiveDef);
+            if (hasAbility && !hasHediff) {
                 pawn.health.AddHediff(_passiveDef);
                 return;
             }
-            if (!hasAb && hasHd) {
+            if (!hasAbility && hasHediff) {
                 pawn.health.RemoveHediff(pawn.health.hediffSet.GetFirstHediffOfDef(_passiveDef));
             }
         }

@@ -43,14 +43,14 @@ namespace UtilityPsycasts
                 tendComp?.CompTended(1f, 1f);
             }
 
-            Hediff_Injury woundKnitworst = pawn.health.hediffSet.hediffs
+            Hediff_Injury leastSevere = pawn.health.hediffSet.hediffs
                 .OfType<Hediff_Injury>()
                 .Where(h => !h.IsPermanent())
                 .OrderBy(h => h.Severity)
                 .FirstOrDefault();
             // Ascending order plus FirstOrDefault takes the lowest severity; nothing is healed
             // when no such injury exists.
-            woundKnitworst?.Heal(Props.healPerInterval);
+            leastSevere?.Heal(Props.healPerInterval);
 
             if (Props.diseaseReductionPerInterval > 0f)
             {

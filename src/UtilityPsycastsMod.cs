@@ -137,10 +137,10 @@ namespace UtilityPsycasts
 
             // ── Fabricate — Plasteel ──────────────────────────────────────────
             listing.Label("<color=#88DDFF>Fabricate — Plasteel</color>");
-            listing.Label($"  Min: {s.fabricatePlastealMin}  /  Max: {s.fabricatePlastealMax}");
-            s.fabricatePlastealMin = (int)listing.Slider(s.fabricatePlastealMin, 1f, 100f);
-            s.fabricatePlastealMax = (int)listing.Slider(s.fabricatePlastealMax, 1f, 100f);
-            if (s.fabricatePlastealMin > s.fabricatePlastealMax) s.fabricatePlastealMin = s.fabricatePlastealMax;
+            listing.Label($"  Min: {s.fabricatePlasteelMin}  /  Max: {s.fabricatePlasteelMax}");
+            s.fabricatePlasteelMin = (int)listing.Slider(s.fabricatePlasteelMin, 1f, 100f);
+            s.fabricatePlasteelMax = (int)listing.Slider(s.fabricatePlasteelMax, 1f, 100f);
+            if (s.fabricatePlasteelMin > s.fabricatePlasteelMax) s.fabricatePlasteelMin = s.fabricatePlasteelMax;
 
             // ── Fabricate — Uranium ───────────────────────────────────────────
             listing.Label("<color=#AAFFAA>Fabricate — Uranium</color>");

@@ -59,8 +59,8 @@ namespace UtilityPsycasts
         public int   fabricateSilverMax    = 45;
         public int   fabricateGoldMin      = 8;
         public int   fabricateGoldMax      = 20;
-        public int   fabricatePlastealMin  = 6;
-        public int   fabricatePlastealMax  = 16;
+        public int   fabricatePlasteelMin  = 6;
+        public int   fabricatePlasteelMax  = 16;
         public int   fabricateUraniumMin   = 4;
         public int   fabricateUraniumMax   = 12;
         public int   fabricateCompMin      = 3;
@@ -148,8 +148,8 @@ namespace UtilityPsycasts
             Scribe_Values.Look(ref fabricateSilverMax,         "fabricateSilverMax",         45);
             Scribe_Values.Look(ref fabricateGoldMin,           "fabricateGoldMin",           8);
             Scribe_Values.Look(ref fabricateGoldMax,           "fabricateGoldMax",           20);
-            Scribe_Values.Look(ref fabricatePlastealMin,       "fabricatePlastealMin",       6);
-            Scribe_Values.Look(ref fabricatePlastealMax,       "fabricatePlastealMax",       16);
+            Scribe_Values.Look(ref fabricatePlasteelMin,       "fabricatePlastealMin",       6);
+            Scribe_Values.Look(ref fabricatePlasteelMax,       "fabricatePlastealMax",       16);
             Scribe_Values.Look(ref fabricateUraniumMin,        "fabricateUraniumMin",        4);
             Scribe_Values.Look(ref fabricateUraniumMax,        "fabricateUraniumMax",        12);
             Scribe_Values.Look(ref fabricateCompMin,           "fabricateCompMin",           3);
@@ -209,8 +209,8 @@ namespace UtilityPsycasts
             fabricateSilverMax         = 45;
             fabricateGoldMin           = 8;
             fabricateGoldMax           = 20;
-            fabricatePlastealMin       = 6;
-            fabricatePlastealMax       = 16;
+            fabricatePlasteelMin       = 6;
+            fabricatePlasteelMax       = 16;
             fabricateUraniumMin        = 4;
             fabricateUraniumMax        = 12;
             fabricateCompMin           = 3;
