@@ -41,7 +41,7 @@ public class Ability_MechanicalAptitude : Ability
 
         var comp = hediff.TryGetComp<HediffComp_Disappears>();
         if (comp != null)
-            comp.ticksToDisappear = (int)(UtilityPsycastsMod.Settings.mechanicalAptitudeDurationDays * 60000f);
+            comp.ticksToDisappear = (int)(UtilityPsycastsMod.Settings.mechanicalAptitudeDurationDays * GenDate.TicksPerDay);
 
         MoteMaker.ThrowText(target.DrawPos, target.Map, "Aptitude!", 5f);
     }

@@ -67,7 +67,7 @@ public class Ability_NetworkTrap : Ability
         // The link is made only from the trap to the exit, in one direction.
         trap.GetComp<CompRootPortal>().Link(exit);
 
-        Messages.Message($"Network trap laid.", MessageTypeDefOf.NeutralEvent, false);
+        Messages.Message("Network trap laid.", MessageTypeDefOf.NeutralEvent, false);
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ public class Ability_Overclock : Ability
             return;
 
         // Example: 2 days gives TicksGame + 120000, at 60000 ticks per in-game day.
-        var expiry = Find.TickManager.TicksGame + (int)(UtilityPsycastsMod.Settings.overclockDurationDays * 60000f);
+        var expiry = Find.TickManager.TicksGame + (int)(UtilityPsycastsMod.Settings.overclockDurationDays * GenDate.TicksPerDay);
 
         var comp = target.TryGetComp<CompOverclocked>();
         if (comp != null)
@@ -35,8 +35,7 @@ public class Ability_Overclock : Ability
         {
             // The comp is created at runtime and its parent is set here. It is attached by adding
             // it straight into the thing's component list.
-            var fresh = new CompOverclocked { parent = target, ExpiryTick = expiry };
-            target.AllComps.Add(fresh);
+            target.AllComps.Add(new CompOverclocked { parent = target, ExpiryTick = expiry });
         }
 
         MoteMaker.ThrowText(target.DrawPos, target.Map, "Overclocked!", 5f);

@@ -18,7 +18,7 @@ namespace UtilityPsycasts
             if (!(targets[0].Thing is ThingWithComps building)) return;
 
             // Days convert at 60000 ticks each, so 1.5 days gives TicksGame + 90000.
-            int expiryTick = Find.TickManager.TicksGame + (int)(UtilityPsycastsMod.Settings.structuralReinforceDurationDays * 60000f);
+            int expiryTick = Find.TickManager.TicksGame + (int)(UtilityPsycastsMod.Settings.structuralReinforceDurationDays * GenDate.TicksPerDay);
 
             var comp = building.TryGetComp<CompReinforced>();
             if (comp != null)

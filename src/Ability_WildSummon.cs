@@ -47,7 +47,7 @@ namespace UtilityPsycasts
                 var spawnCell = CellFinder.RandomClosewalkCellNear(center, map, 2);
                 if (!spawnCell.IsValid) continue;
 
-                var animal = (Thing)PawnGenerator.GeneratePawn(chosenKind, null);
+                var animal = PawnGenerator.GeneratePawn(chosenKind, null);
                 GenSpawn.Spawn(animal, spawnCell, map);
                 animal.SetFaction(Faction.OfPlayer);
             }

@@ -5,7 +5,6 @@
  */
 using RimWorld;
 using Verse;
-using UtilityPsycasts;
 
 namespace UtilityPsycasts {
     public class Building_VineTrap : Building_Trap {

@@ -9,13 +9,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using HarmonyLib;
 using RimWorld;
 using RimWorld.Planet;
 using Verse;
 using VEF.Abilities;
-using UtilityPsycasts;
 using Ability = VEF.Abilities.Ability;
 
 namespace UtilityPsycasts {
@@ -59,8 +57,7 @@ namespace UtilityPsycasts {
     public static class Patch_PsycastMasteryCast {
         // A stack pairs each Prefix with its Postfix, so a cast that triggers another cast inside
         // it still pops its own reading.
-        private static readonly System.Collections.Generic.Stack<float> _prePsyfocus
-            = new System.Collections.Generic.Stack<float>();
+        private static readonly Stack<float> _prePsyfocus = new Stack<float>();
 
         [HarmonyPrefix]
         public static void Prefix(Ability __instance) {

@@ -23,7 +23,7 @@ namespace UtilityPsycasts {
             if (--_ticksUntilHeal > 0) return;
             _ticksUntilHeal = Props.intervalTicks;
             var injury = parent.pawn.health.hediffSet.hediffs
-                .OfType<Verse.Hediff_Injury>()
+                .OfType<Hediff_Injury>()
                 .OrderBy(h => h.Severity)
                 .FirstOrDefault();
             // With no injuries, the interval still resets and nothing is healed.
